@@ -12,13 +12,15 @@ for p in run/*.pid; do [ -f "$p" ] && kill "$(cat "$p")" 2>/dev/null; rm -f "$p"
 dotnet build Program.slnx --nologo -v q
 
 cluster=$(pg_lsclusters -h | head -1 | awk '{print $1" "$2}')
-pg_ctlcluster $cluster start 2>/dev/null || true
+pg_ctlcluster $cluster start > /dev/null 2>&1 || true
 runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 <<'SQL'
+SET client_min_messages = warning;
 DROP DATABASE IF EXISTS program WITH (FORCE);
 DO $$ BEGIN CREATE ROLE program LOGIN PASSWORD 'program'; EXCEPTION WHEN duplicate_object THEN END $$;
 GRANT pg_read_server_files TO program;
-GRANT EXECUTE ON FUNCTION pg_read_file(text) TO program;
 CREATE DATABASE program OWNER program;
+\c program
+GRANT EXECUTE ON FUNCTION pg_read_file(text) TO program;
 SQL
 for f in stubs/SqlServer/tsql.sql db/*.sql; do
     PGPASSWORD=program psql -q -h 127.0.0.1 -U program -d program -v ON_ERROR_STOP=1 -f "$f"

@@ -28,7 +28,7 @@ public class Site
     /// <summary>
     /// Posts the page's form as a browser does: its hidden fields, then the given fields and file.
     /// </summary>
-    public HttpResponseMessage Post(string path, string page, Dictionary<string, string> fields, string fileField = null, byte[] file = null)
+    public HttpResponseMessage Post(string path, string page, Dictionary<string, string> fields, string fileField = null, string fileName = null, byte[] file = null)
     {
         var form = new MultipartFormDataContent();
         foreach (Match m in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
@@ -36,7 +36,7 @@ public class Site
             if (!fields.ContainsKey(m.Groups[1].Value)) form.Add(new StringContent(WebUtility.HtmlDecode(m.Groups[2].Value)), m.Groups[1].Value);
         }
         foreach (var field in fields) form.Add(new StringContent(field.Value), field.Key);
-        if (file != null) form.Add(new ByteArrayContent(file), fileField, "fundfile.txt");
+        if (file != null) form.Add(new ByteArrayContent(file), fileField, fileName);
         return client.PostAsync(Root + path, form).Result;
     }
 

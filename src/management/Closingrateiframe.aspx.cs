@@ -130,6 +130,10 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
                     }
 
                     ImportFile(path1);
+                    if (System.IO.File.Exists(FICSV.FullName))
+                    {
+                        System.IO.File.Delete(FICSV.FullName);
+                    }
                     if (System.IO.File.Exists(FilePath1))
                     {
                         System.IO.File.Delete(FilePath1);

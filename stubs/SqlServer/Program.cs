@@ -143,7 +143,7 @@ class TdsSession(TcpClient client, NpgsqlDataSource dataSource)
             int n = m[p + 1];
             p += 2 + n;
             if (n == 0) return new NpgsqlParameter { Value = DBNull.Value };
-            if (type == 0x26) return new NpgsqlParameter { Value = n == 8 ? BitConverter.ToInt64(m, p - 8) : n == 4 ? BitConverter.ToInt32(m, p - 4) : n == 2 ? BitConverter.ToInt16(m, p - 2) : m[p - 1] };
+            if (type == 0x26) return new NpgsqlParameter { Value = n == 8 ? BitConverter.ToInt64(m, p - 8) : (object)BitConverter.ToInt32(m, p - 4) };
             var date = new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(m, p - 8)).AddTicks(BitConverter.ToUInt32(m, p - 4) * 100000L / 3);
             return new NpgsqlParameter { Value = date, NpgsqlDbType = NpgsqlDbType.Timestamp };
         }
@@ -222,6 +222,7 @@ class TdsSession(TcpClient client, NpgsqlDataSource dataSource)
             {
                 var row = new object[reader.FieldCount];
                 reader.GetValues(row);
+                for (int i = 0; i < row.Length; i++) if (row[i] is DateOnly d) row[i] = d.ToDateTime(TimeOnly.MinValue);
                 rows.Add(row);
             }
             if (cursors != null && reader.FieldCount == 1 && reader.GetDataTypeName(0) == "refcursor")
@@ -240,7 +241,7 @@ class TdsSession(TcpClient client, NpgsqlDataSource dataSource)
         w.Write((ushort)count);
         for (int i = 0; i < count; i++)
         {
-            types[i] = reader.GetFieldType(i);
+            types[i] = reader.GetFieldType(i) == typeof(DateOnly) ? typeof(DateTime) : reader.GetFieldType(i);
             w.Write(0);
             w.Write((ushort)1); // nullable
             if (types[i] == typeof(int) || types[i] == typeof(long) || types[i] == typeof(short))

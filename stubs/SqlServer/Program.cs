@@ -166,9 +166,9 @@ class TdsSession(TcpClient client, NpgsqlDataSource dataSource)
             p += 4;
         }
         else p += 8;
-        // Unknown: PostgreSQL converts the text to the type that the function declares, as SQL Server would.
         if (bytes == null) return new NpgsqlParameter { Value = DBNull.Value };
         var text = type == 0xE7 ? Encoding.Unicode.GetString(bytes) : Encoding.GetEncoding(1252).GetString(bytes);
+        // Unknown: PostgreSQL converts the text to the type that the function declares, as SQL Server would.
         return new NpgsqlParameter { Value = text, NpgsqlDbType = NpgsqlDbType.Unknown };
     }
 
@@ -245,7 +245,7 @@ class TdsSession(TcpClient client, NpgsqlDataSource dataSource)
             w.Write(0);
             w.Write((ushort)1); // nullable
             if (types[i] == typeof(int) || types[i] == typeof(long) || types[i] == typeof(short))
-                w.Write(new byte[] { 0x26, (byte)(types[i] == typeof(int) ? 4 : types[i] == typeof(long) ? 8 : 2) });
+                w.Write(new byte[] { 0x26, IntSize(types[i]) });
             else if (types[i] == typeof(decimal))
             {
                 scales[i] = rows.Select(r => r[i] is decimal d ? d.Scale : (byte)0).DefaultIfEmpty((byte)0).Max();
@@ -286,7 +286,7 @@ class TdsSession(TcpClient client, NpgsqlDataSource dataSource)
         switch (value)
         {
             case int or long or short:
-                w.Write((byte)(type == typeof(int) ? 4 : type == typeof(long) ? 8 : 2));
+                w.Write(IntSize(type));
                 if (type == typeof(int)) w.Write((int)value); else if (type == typeof(long)) w.Write((long)value); else w.Write((short)value);
                 break;
             case decimal d:
@@ -304,6 +304,8 @@ class TdsSession(TcpClient client, NpgsqlDataSource dataSource)
             default: w.Write((byte)8); w.Write(Convert.ToDouble(value)); break;
         }
     }
+
+    static byte IntSize(Type type) => (byte)(type == typeof(int) ? 4 : type == typeof(long) ? 8 : 2);
 
     void Done(byte token, ushort status, long rows)
     {

@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 SQLSERVER_PORT=14330   # the port that src/Web.config's DBConnectionDefault names
 PG="Host=127.0.0.1;Username=program;Password=program;Database=program"
 mkdir -p run src/Upload /tmp/program-sqlfiles
-for p in run/*.pid; do [ -f "$p" ] && kill "$(cat "$p")" 2>/dev/null; rm -f "$p"; done
+for p in run/*.pid; do [ -f "$p" ] && { kill "$(cat "$p")" 2>/dev/null || true; }; rm -f "$p"; done
 [ "$1" = stop ] && exit 0
 
 dotnet build Program.slnx --nologo -v q

@@ -66,11 +66,20 @@ public class FundFileImportTests
     }
 
     [Fact]
-    public void MalformedLineShowsTheErrorAndRecordsNothing()
+    public void ShortLinesAreSkippedAndAFailedImportShowsItsError()
     {
         int before = Vouchers().Rows.Count;
-        string page = Import(new Site(), "malformed.txt", Encoding.ASCII.GetBytes("02-11-2026 PAYOUT   2026211     125000.00\n1\n"));
+        string page = Import(new Site(), "short.txt", Encoding.ASCII.GetBytes("02-11-2026 PAYOUT   2026211     125000.00\n1\n12-11-2026\n"));
+        Assert.Contains("alert('Import Successfully!')", page);
+        Assert.Equal(before + 1, Vouchers().Rows.Count);
+        page = Import(new Site(), "mistyped.txt", Encoding.ASCII.GetBytes("02-11-2026 PAYOUT   2026211     12500O.00\n"));
         Assert.Contains("<br>Error importing. Please try again", page);
-        Assert.Equal(before, Vouchers().Rows.Count);
+        Assert.Equal(before + 1, Vouchers().Rows.Count);
+    }
+
+    [Fact]
+    public void WithoutASessionThePageSignsOff()
+    {
+        Assert.Contains("<script>SignOff();</script>", new Site(signedIn: false).Get(Page));
     }
 }

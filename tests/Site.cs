@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// A browser on the site that ./start.sh serves, signed in through the sign-in stand-in.
+/// A browser on the site that ./start.sh serves, signed in through the sign-in stand-in unless told not to.
 /// </summary>
 public class Site
 {
@@ -14,9 +14,9 @@ public class Site
     public const string Database = "Data Source=127.0.0.1,14330;Initial Catalog=program;User ID=program;Password=program";
     readonly HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
 
-    public Site(int finYearStart = 2026)
+    public Site(int finYearStart = 2026, bool signedIn = true)
     {
-        Get("/SignIn.axd?userid=1&LastCompany=COR0001&usersegid=1&ExchangeSegmentID=1&userlastsegment=1&LastFinYear=" + finYearStart + "-" + (finYearStart + 1)
+        if (signedIn) Get("/SignIn.axd?userid=1&LastCompany=COR0001&usersegid=1&ExchangeSegmentID=1&userlastsegment=1&LastFinYear=" + finYearStart + "-" + (finYearStart + 1)
             + "&FinYearStart=" + finYearStart + "-04-01&FinYearEnd=" + (finYearStart + 1) + "-03-31");
     }
 

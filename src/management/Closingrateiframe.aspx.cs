@@ -68,6 +68,7 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
         if (Session["userid"] == null)
         {
             Page.ClientScript.RegisterStartupScript(GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
 
         if (!IsPostBack)
@@ -79,10 +80,13 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
 
         dt2 = oDBEngine.GetDataTable("master_mainaccount", "MainAccount_AccountCode,MainAccount_AccountCode+' - '+MainAccount_Name+' ['+MainAccount_BankAcNumber+']' as AccountNumber", "mainaccount_bankcashtype='Bank' and mainaccount_bankaccounttype='Clearing' and mainaccount_bankcompany='" + HttpContext.Current.Session["LastCompany"].ToString().Replace("'", "''") + "' and  mainaccount_exchangesegment=" + HttpContext.Current.Session["usersegid"].ToString().Trim());
 
-        ddlBank.DataSource = dt2;
-        ddlBank.DataTextField = "AccountNumber";
-        ddlBank.DataValueField = "MainAccount_AccountCode";
-        ddlBank.DataBind();
+        if (!IsPostBack)
+        {
+            ddlBank.DataSource = dt2;
+            ddlBank.DataTextField = "AccountNumber";
+            ddlBank.DataValueField = "MainAccount_AccountCode";
+            ddlBank.DataBind();
+        }
     }
 
     private void date()
@@ -271,19 +275,21 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
 
                         string x = oconverter.ConvertDataTableToXML(dtTmpTrans);
                         string strConn2 = System.Configuration.ConfigurationManager.AppSettings["DBConnectionDefault"];
-                        SqlConnection conn = new SqlConnection(strConn2);
-                        conn.Open();
-                        SqlCommand cmd = new SqlCommand("xmlCashBankInsertFor_MultipleDate", conn);
-                        cmd.CommandType = CommandType.StoredProcedure;
-                        cmd.Parameters.AddWithValue("@cashBankData", x);
-                        cmd.Parameters.AddWithValue("@createuser", Session["userid"].ToString());
-                        cmd.Parameters.AddWithValue("@finyear", Session["LastFinYear"].ToString());
-                        cmd.Parameters.AddWithValue("@compID", HttpContext.Current.Session["LastCompany"].ToString().Trim());
-                        cmd.Parameters.AddWithValue("@CashBankName", txtBank_hidden.Text.ToString());
-                        cmd.Parameters.AddWithValue("@TDate", Convert.ToDateTime(datetime).ToString("yyyy-MM-dd"));
-                        cmd.Parameters.AddWithValue("@BRS", BRS);
-                        cmd.ExecuteNonQuery();
-                        conn.Close();
+                        using (SqlConnection conn = new SqlConnection(strConn2))
+                        {
+                            conn.Open();
+                            SqlCommand cmd = new SqlCommand("xmlCashBankInsertFor_MultipleDate", conn);
+                            cmd.CommandType = CommandType.StoredProcedure;
+                            cmd.Parameters.AddWithValue("@cashBankData", x);
+                            cmd.Parameters.AddWithValue("@createuser", Session["userid"].ToString());
+                            cmd.Parameters.AddWithValue("@finyear", Session["LastFinYear"].ToString());
+                            cmd.Parameters.AddWithValue("@compID", HttpContext.Current.Session["LastCompany"].ToString().Trim());
+                            cmd.Parameters.AddWithValue("@CashBankName", txtBank_hidden.Text.ToString());
+                            cmd.Parameters.AddWithValue("@TDate", datetime == "" ? (object)DBNull.Value : Convert.ToDateTime(datetime).ToString("yyyy-MM-dd"));
+                            cmd.Parameters.AddWithValue("@BRS", BRS);
+                            cmd.ExecuteNonQuery();
+                            conn.Close();
+                        }
 
                         Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Import Successfully!');</script>");
 
@@ -310,22 +316,24 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
             }
 
         }
-        catch(Exception)
+        catch (Exception ex)
         {
+            importstatus.Text = ex.Message.ToString() + "<br>";
+            importstatus.Text += "Error importing. Please try again";
         }
     }
 
     protected void ReadFile(string txtFilePath)
     {
         int i = 0;
-        strReader = File.OpenText(txtFilePath);
+        using (strReader = File.OpenText(txtFilePath))
         using (StreamReader TFile = new StreamReader(txtFilePath))
         {
             while (TFile.ReadLine() != null)
             {
                 i += 1;
                 readline = strReader.ReadLine();
-                if ((Convert.ToInt32(CountNonSpaceCher(readline.ToString())) != 0) && IsNumeric(readline.Substring(0, 2)))
+                if ((Convert.ToInt32(CountNonSpaceCher(readline.ToString())) != 0) && readline.Length >= 17 && IsNumeric(readline.Substring(0, 2)))
                 {
                     if (readline.Substring(11, 6) == "PAYOUT" || readline.Substring(11, 6) == "PAY-IN")
                     {

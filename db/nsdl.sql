@@ -34,7 +34,7 @@ $$;
 
 INSERT INTO master_nsdlclients VALUES
     ('10000001', 'N', '  Asha Rao ', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
-    ('10000002', 'G', 'Vikram Shah', 'Meena Shah', '2012-05-14', '1980-02-03',
+    ('10000002', 'G', 'Vikram Shah', 'Meena Shah', '2012-05-14', '2015-08-21',
      '12 Lake Road', 'Flat 4', 'Andheri', 'Mumbai', '400053');
 INSERT INTO master_nsdlCorporatePOA VALUES ('POA001', 'BROKER POA', 'Power of attorney to the broker for delivery of securities');
 INSERT INTO trans_nsdlPOAMapping VALUES ('10000002', 'POA001', '2025-06-30 10:15:00');

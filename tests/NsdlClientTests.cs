@@ -14,8 +14,8 @@ public class NsdlClientTests
         Assert.Equal("30-Jun-2025", Site.Field(page, "txtActivationDate"));
         Assert.Equal("Guardian", Site.Field(page, "txtNomineeGuardianType"));
         Assert.Equal("Meena Shah", Site.Field(page, "memoMinorNomineeGuardianName"));
-        Assert.Equal("03 Feb 1980", Site.Field(page, "txtMinorGuardianDOB"));
-        Assert.Equal("14 May 2012", Site.Field(page, "txtMinorNomineeDOB"));
+        Assert.Equal("14 May 2012", Site.Field(page, "txtMinorGuardianDOB"));
+        Assert.Equal("21 Aug 2015", Site.Field(page, "txtMinorNomineeDOB"));
         Assert.Equal("12 Lake Road Flat 4 Andheri Mumbai 400053", Site.Field(page, "memoMinorNomineeGuardianAddress"));
     }
 

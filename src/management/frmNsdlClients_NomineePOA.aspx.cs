@@ -41,8 +41,8 @@ public partial class management_frmNsdlClients_NomineePOA : System.Web.UI.Page
             txtNomineeGuardianType.Text = tab.Rows[0]["NsdlClients_NomineeIndicator"].ToString();
             memoNomineeGuardianName.Text = tab.Rows[0]["NsdlClients_NomineeName"].ToString();
             memoMinorNomineeGuardianName.Text = tab.Rows[0]["NsdlClients_MinorNomineeGuardianName"].ToString();
-            txtMinorGuardianDOB.Text = tab.Rows[0]["NsdlClients_MinorNomineeDOB"].ToString();
-            txtMinorNomineeDOB.Text = tab.Rows[0]["NsdlClients_MinorDOB"].ToString();
+            txtMinorGuardianDOB.Text = tab.Rows[0]["NsdlClients_MinorDOB"].ToString();
+            txtMinorNomineeDOB.Text = tab.Rows[0]["NsdlClients_MinorNomineeDOB"].ToString();
             memoMinorNomineeGuardianAddress.Text = tab.Rows[0]["NsdlClients_MinorNomineeGuardianAddress"].ToString();
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Net.Http;
 using Xunit;
 
@@ -11,13 +12,14 @@ public class MonthlyDisclosureTests
     static readonly string Day1 = LastMonth.AddDays(2).ToString("dd-MM-yyyy"), Day2 = LastMonth.AddDays(3).ToString("dd-MM-yyyy");
     readonly Site site = new Site(LastMonth.Month >= 4 ? LastMonth.Year : LastMonth.Year - 1);
 
-    string Show(DateTime month)
+    string Show(DateTime month, Site by = null)
     {
+        by = by ?? site;
         var fields = new Dictionary<string, string>
         {
             ["dtFor"] = DateTime.Today.ToString("dd-MM-yyyy"), ["ddlMonth"] = month.ToString("MM"), ["txtAmnt"] = "0", ["btn_show"] = "Show", ["ddlExport"] = "",
         };
-        return site.Post(Page, site.Get(Page), fields).Content.ReadAsStringAsync().Result;
+        return by.Post(Page, by.Get(Page), fields).Content.ReadAsStringAsync().Result;
     }
 
     HttpResponseMessage PostBack(string page, string target, string export = "")
@@ -92,5 +94,31 @@ public class MonthlyDisclosureTests
         DataTable files = new DBEngine(Site.Database).GetDataTable("tbl_trans_ExportFiles", "batch_number, file_path",
             "file_type='FUNDINGREPORT' and batch_number>=" + batch + " order by batch_number");
         Assert.Equal("ExportFiles/FUNDINGREPORT/FUNDING_" + batchDate + ".T" + (batch + 1), files.Rows[1][1]);
+    }
+
+    [Fact]
+    public void GenerateKeepsTheColumnsOfAClientWithoutUcc()
+    {
+        using (var db = new SqlConnection(Site.Database))
+        {
+            db.Open();
+            new SqlCommand("insert into tbl_master_client values ('NU001', 'Nita Udani', null); insert into trans_clientfunding values ('NU001', 'COR0001', 1, "
+                + "date_trunc('month', current_date) - interval '1 month' + interval '9 days', 1000, 0, 0, 0, 0, 0)", db).ExecuteNonQuery();
+            try
+            {
+                string file = PostBack(Show(LastMonth), "btngenerate").Content.ReadAsStringAsync().Result;
+                Assert.Contains("\n" + LastMonth.AddDays(9).ToString("ddMMyyyy") + ",,1000.00,0.00,0.00,1000.00", file);
+            }
+            finally
+            {
+                new SqlCommand("delete from trans_clientfunding where cf_clientid = 'NU001'; delete from tbl_master_client where cnt_internalId = 'NU001'", db).ExecuteNonQuery();
+            }
+        }
+    }
+
+    [Fact]
+    public void WithoutASessionShowSignsOff()
+    {
+        Assert.Contains("<script>SignOff();</script>", Show(LastMonth, new Site(signedIn: false)));
     }
 }

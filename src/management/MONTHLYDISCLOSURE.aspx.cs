@@ -23,7 +23,7 @@ public partial class management_MONTHLYDISCLOSURE : System.Web.UI.Page
     DataTable dtReportHeader = new DataTable();
     DataTable dtReportFooter = new DataTable();
 
-    static string savefilepath;
+    string savefilepath;
     protected void Page_Load(object sender, EventArgs e)
     {
         if (HttpContext.Current.Session["userid"] == null)
@@ -81,6 +81,10 @@ public partial class management_MONTHLYDISCLOSURE : System.Web.UI.Page
 
     protected void btn_show_Click(object sender, EventArgs e)
     {
+        if (HttpContext.Current.Session["userid"] == null)
+        {
+            return;
+        }
         procedure();
     }
     private void procedure()
@@ -118,7 +122,7 @@ public partial class management_MONTHLYDISCLOSURE : System.Web.UI.Page
         }
     }
 
-    static string SEGMENT = null;
+    string SEGMENT = null;
 
     private void htmlsummry()
     {
@@ -532,6 +536,10 @@ public partial class management_MONTHLYDISCLOSURE : System.Web.UI.Page
     }
     protected void ddlExport_SelectedIndexChanged(object sender, EventArgs e)
     {
+        if (HttpContext.Current.Session["userid"] == null)
+        {
+            return;
+        }
         export();
     }
 
@@ -551,7 +559,7 @@ public partial class management_MONTHLYDISCLOSURE : System.Web.UI.Page
             Response.End();
         }
     }
-    static string path;
+    string path;
     private void fn_FUNDINGREPORT()
     {
         ds = (DataSet)this.ViewState["dataset"];
@@ -588,31 +596,41 @@ public partial class management_MONTHLYDISCLOSURE : System.Web.UI.Page
                                 outputFile.Write(dr7[i] + ",");
                             }
                         }
+                        else if (i != icount - 1)
+                        {
+                            outputFile.Write(",");
+                        }
                     }
                     outputFile.Write(outputFile.NewLine);
                 }
             }
         }
         string connectionstring = ConfigurationSettings.AppSettings["DBConnectionDefault"];
-        SqlConnection connect = new SqlConnection(connectionstring);
-        connect.Open();
-        SqlCommand cmd;
-        cmd = new SqlCommand("[sp_Insert_ExportFiles]", connect);
-        cmd.CommandType = CommandType.StoredProcedure;
-        cmd.Parameters.AddWithValue("@segid", Convert.ToInt32(Session["usersegid"].ToString()));
-        cmd.Parameters.AddWithValue("@file_type", "FUNDINGREPORT");
-        cmd.Parameters.AddWithValue("@file_name", ds.Tables[0].Rows[0]["filetype"].ToString());
-        cmd.Parameters.AddWithValue("@userid", HttpContext.Current.Session["userid"]);
-        cmd.Parameters.AddWithValue("@batch_number", ds.Tables[0].Rows[0]["BatchNumber"].ToString());
-        cmd.Parameters.AddWithValue("@file_path", savefilepath);
-        cmd.CommandTimeout = 0;
+        using (SqlConnection connect = new SqlConnection(connectionstring))
+        {
+            connect.Open();
+            SqlCommand cmd;
+            cmd = new SqlCommand("[sp_Insert_ExportFiles]", connect);
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@segid", Convert.ToInt32(Session["usersegid"].ToString()));
+            cmd.Parameters.AddWithValue("@file_type", "FUNDINGREPORT");
+            cmd.Parameters.AddWithValue("@file_name", ds.Tables[0].Rows[0]["filetype"].ToString());
+            cmd.Parameters.AddWithValue("@userid", HttpContext.Current.Session["userid"]);
+            cmd.Parameters.AddWithValue("@batch_number", ds.Tables[0].Rows[0]["BatchNumber"].ToString());
+            cmd.Parameters.AddWithValue("@file_path", savefilepath);
+            cmd.CommandTimeout = 0;
 
-        cmd.ExecuteNonQuery();
-        connect.Close();
+            cmd.ExecuteNonQuery();
+            connect.Close();
+        }
         fn();
     }
     protected void btngenerate_Click(object sender, EventArgs e)
     {
+        if (HttpContext.Current.Session["userid"] == null)
+        {
+            return;
+        }
         fn_FUNDINGREPORT();
     }
 }

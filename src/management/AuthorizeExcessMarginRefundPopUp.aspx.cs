@@ -38,10 +38,10 @@ public partial class management_AuthorizeExcessMarginRefundPopUp : System.Web.UI
 
     private void procedure()
     {
-        using (SqlConnection cGridView = new SqlConnection(ConfigurationManager.AppSettings["DBConnectionDefault"]))
+        using (SqlConnection con = new SqlConnection(ConfigurationManager.AppSettings["DBConnectionDefault"]))
         {
             SqlCommand myCommand = new SqlCommand();
-            myCommand.Connection = cGridView;
+            myCommand.Connection = con;
             myCommand.CommandText = "[Process_ExcessMarginRefundStatementAuthorizePopUp]";
 
             myCommand.CommandType = CommandType.StoredProcedure;
@@ -51,16 +51,16 @@ public partial class management_AuthorizeExcessMarginRefundPopUp : System.Web.UI
             myCommand.Parameters.AddWithValue("@MainId", Request.QueryString["MainId"].ToString());
             myCommand.Parameters.AddWithValue("@StockType", Request.QueryString["obj"].ToString());
 
-            SqlDataAdapter sqlComm = new SqlDataAdapter();
-            sqlComm.SelectCommand = myCommand;
+            SqlDataAdapter da = new SqlDataAdapter();
+            da.SelectCommand = myCommand;
             // A timeout of zero lets ADO.NET wait for the procedure without any time limit.
             myCommand.CommandTimeout = 0;
             // Clears tables left from an earlier fill, so Tables[0] is always this call's result
             // set.
             ds.Reset();
             // Fill opens the closed connection itself and closes it again when done.
-            sqlComm.Fill(ds);
-            sqlComm.Dispose();
+            da.Fill(ds);
+            da.Dispose();
 
             // With zero rows, htmltable is not called and display is never assigned.
             if (ds.Tables[0].Rows.Count > 0)
@@ -147,7 +147,7 @@ public partial class management_AuthorizeExcessMarginRefundPopUp : System.Web.UI
         strData += "<table width=\"100%\" border=" + Convert.ToChar(34) + "0" + Convert.ToChar(34) + " cellpadding=" + 0 + " cellspacing=" + 0 + " class=" + Convert.ToChar(34) + "gridcellleft" + Convert.ToChar(34) + ">";
         // Uses the same formatter as the Value cells, so the total matches their sign and number
         // style.
-        strData = strData + "<tr><td align=\"right\" style=\"nowrap=nowrap;\"><b>Total&nbsp;: </b>" + "&nbsp;&nbsp;" + oconverter.getFormattedvaluewithoriginalsign(Convert.ToDecimal(totalValue)) + "</td></tr>";
+        strData = strData + "<tr><td align=\"right\" style=\"nowrap=nowrap;\"><b>Total&nbsp;: </b>" + "&nbsp;&nbsp;" + oconverter.getFormattedvaluewithoriginalsign(totalValue) + "</td></tr>";
         strData += "</table></div></td></tr>";
         strData += "</table>";
         display.InnerHtml = strData;
@@ -155,13 +155,9 @@ public partial class management_AuthorizeExcessMarginRefundPopUp : System.Web.UI
     }
 
 
-    /// <summary>
-    /// The test uses i's value before the post-increment, so the increment never affects the
-    /// result: 2 gives #fff0f5 and 3 gives White.
-    /// </summary>
     protected string GetRowColor(int i)
     {
-        if ((i++) % 2 == 0)
+        if (i % 2 == 0)
         {
             return "#fff0f5";
         }

@@ -525,7 +525,7 @@ public partial class management_MONTHLYDISCLOSURE : System.Web.UI.Page
 
     protected string GetRowColor(int i)
     {
-        if (i++ % 2 == 0)
+        if (i % 2 == 0)
         {
             return "#fff0f5";
         }

@@ -31,17 +31,12 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
     public string[] InputName = new string[20];
     public string[] InputType = new string[20];
     public string[] InputValue = new string[20];
-    string TmpDate = string.Empty;
     string FileName = string.Empty;
     string readline = string.Empty;
     StringBuilder strBuilder = new StringBuilder();
     string txtNewFilePath = string.Empty;
-    string txtNewFilePath1 = string.Empty;
-    StringBuilder FileParentPath = new StringBuilder();
-    StringBuilder FileParentPath1 = new StringBuilder();
     DBEngine oDBEngine = new DBEngine(ConfigurationManager.AppSettings["DBConnectionDefault"]);
     Converter oconverter = new Converter();
-    DataTable dt1 = new DataTable();
     DataTable dt2 = new DataTable();
 
     string datetime = "";
@@ -50,15 +45,11 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
 
     string FinYearStart = "";
     string FinYearEnd = "";
-    DateTime Currentdate = Convert.ToDateTime(null);
-    DateTime DStartDate = Convert.ToDateTime(null);
-    DateTime DEndTime = Convert.ToDateTime(null);
+    DateTime Currentdate = DateTime.MinValue;
+    DateTime DStartDate = DateTime.MinValue;
+    DateTime DEndTime = DateTime.MinValue;
     string strbankname = "";
-    string path = "";
 
-    SqlConnection con;
-    string strCon;
-    SqlCommand cmd;
     string uid;
     string path1;
     string path_uid;
@@ -101,7 +92,7 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
     {
         try
         {
-            if (BK01File.PostedFile.ContentLength > 0 && ddlBank.SelectedValue.ToString() != "" && dtfrom.Value.ToString() != "" && dtTo.Value.ToString() != "")
+            if (BK01File.PostedFile.ContentLength > 0 && ddlBank.SelectedValue != "" && dtfrom.Value.ToString() != "" && dtTo.Value.ToString() != "")
             {
                 System.IO.Path.GetFullPath(BK01File.PostedFile.FileName);
                 FileName = System.IO.Path.GetFileName(BK01File.PostedFile.FileName);
@@ -156,7 +147,7 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-            importstatus.Text = ex.Message.ToString() + "<br>";
+            importstatus.Text = ex.Message + "<br>";
             importstatus.Text += "Error importing. Please try again";
         }
     }
@@ -187,11 +178,10 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
             {
                 if (dt2.Rows.Count > 0)
                 {
-                    strbankname = ddlBank.SelectedValue.ToString();
+                    strbankname = ddlBank.SelectedValue;
                     FromDate = dtfrom.Value.ToString();
                     ToDate = dtTo.Value.ToString();
                     ClearArray();
-                    DBEngine oDBEngine = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
                     InputName[0] = "Module";
                     InputName[1] = "ModifyUser";
                     InputName[2] = "ExcSegmt";
@@ -219,12 +209,12 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
                     InputValue[1] = Session["userid"].ToString();
                     InputValue[2] = HttpContext.Current.Session["usersegid"].ToString().Trim();
                     InputValue[3] = HttpContext.Current.Session["ExchangeSegmentID"].ToString().Trim();
-                    InputValue[4] = strbankname.ToString();
-                    InputValue[5] = (path1).ToString().Trim();
+                    InputValue[4] = strbankname;
+                    InputValue[5] = path1.Trim();
                     InputValue[6] = HttpContext.Current.Session["LastCompany"].ToString().Trim();
                     InputValue[7] = HttpContext.Current.Session["LastFinYear"].ToString().Trim();
-                    InputValue[8] = (FromDate);
-                    InputValue[9] = (ToDate);
+                    InputValue[8] = FromDate;
+                    InputValue[9] = ToDate;
 
                     DataTable dtTmpTrans = SQLProcedures.SelectProcedureArr("[SP_INSUP_BSEFUNDFILES]", InputName, InputType, InputValue);
                     if (dtTmpTrans.Rows.Count > 0)
@@ -261,7 +251,7 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
                             FinYearEnd = "";
                         }
 
-                        if (Currentdate != Convert.ToDateTime(null) && DStartDate != Convert.ToDateTime(null) && DEndTime != Convert.ToDateTime(null))
+                        if (Currentdate != DateTime.MinValue && DStartDate != DateTime.MinValue && DEndTime != DateTime.MinValue)
                         {
                             if ((Currentdate >= DStartDate) && (Currentdate <= DEndTime))
                             {
@@ -284,7 +274,7 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
                             cmd.Parameters.AddWithValue("@createuser", Session["userid"].ToString());
                             cmd.Parameters.AddWithValue("@finyear", Session["LastFinYear"].ToString());
                             cmd.Parameters.AddWithValue("@compID", HttpContext.Current.Session["LastCompany"].ToString().Trim());
-                            cmd.Parameters.AddWithValue("@CashBankName", txtBank_hidden.Text.ToString());
+                            cmd.Parameters.AddWithValue("@CashBankName", txtBank_hidden.Text);
                             cmd.Parameters.AddWithValue("@TDate", datetime == "" ? (object)DBNull.Value : Convert.ToDateTime(datetime).ToString("yyyy-MM-dd"));
                             cmd.Parameters.AddWithValue("@BRS", BRS);
                             cmd.ExecuteNonQuery();
@@ -303,7 +293,7 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
                     {
                         Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript3", "<script language='javascript'>alert('Please enter bank!');</script>");
                     }
-                    else if (ddlBank.SelectedValue.ToString() == "")
+                    else if (ddlBank.SelectedValue == "")
                     {
                         Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript3", "<script language='javascript'>alert('Please enter bank!');</script>");
                     }
@@ -318,7 +308,7 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-            importstatus.Text = ex.Message.ToString() + "<br>";
+            importstatus.Text = ex.Message + "<br>";
             importstatus.Text += "Error importing. Please try again";
         }
     }
@@ -333,7 +323,7 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
             {
                 i += 1;
                 readline = strReader.ReadLine();
-                if ((Convert.ToInt32(CountNonSpaceCher(readline.ToString())) != 0) && readline.Length >= 17 && IsNumeric(readline.Substring(0, 2)))
+                if ((CountNonSpaceChar(readline) != 0) && readline.Length >= 17 && IsNumeric(readline.Substring(0, 2)))
                 {
                     if (readline.Substring(11, 6) == "PAYOUT" || readline.Substring(11, 6) == "PAY-IN")
                     {
@@ -390,19 +380,17 @@ public partial class management_Closingrateiframe : System.Web.UI.Page
         }
     }
 
-    private static int CountNonSpaceCher(string Value)
+    private static int CountNonSpaceChar(string Value)
     {
-        int CountOfSpaceCher = 0;
-        char CheckChar;
+        int CountOfNonSpaceChar = 0;
         foreach (var item in Value)
         {
-            CheckChar = item;
-            if (Char.IsWhiteSpace(CheckChar) == false)
+            if (Char.IsWhiteSpace(item) == false)
             {
-                CountOfSpaceCher++;
+                CountOfNonSpaceChar++;
             }
         }
-        return CountOfSpaceCher;
+        return CountOfNonSpaceChar;
 
     }
     int BRS;

@@ -48,7 +48,6 @@ public partial class management_MONTHLYDISCLOSURE : System.Web.UI.Page
     {
 
         DateTimeFormatInfo mfi = new DateTimeFormatInfo();
-        mfi = new DateTimeFormatInfo();
         for (int i = 1; i < 13; i++)
         {
             ListItem list = new ListItem();
@@ -111,7 +110,7 @@ public partial class management_MONTHLYDISCLOSURE : System.Web.UI.Page
             if (ds.Tables[0].Rows.Count > 0)
             {
                 this.ViewState["dataset"] = ds;
-                htmlsummry();
+                htmlsummary();
                 ScriptManager.RegisterStartupScript(this, this.GetType(), "display", "display();", true);
             }
             else
@@ -124,7 +123,7 @@ public partial class management_MONTHLYDISCLOSURE : System.Web.UI.Page
 
     string SEGMENT = null;
 
-    private void htmlsummry()
+    private void htmlsummary()
     {
         ds = (DataSet)this.ViewState["dataset"];
         string str = string.Empty;
@@ -543,7 +542,7 @@ public partial class management_MONTHLYDISCLOSURE : System.Web.UI.Page
         export();
     }
 
-    protected void fn()
+    protected void DownloadFile()
     {
         string strpath = Server.MapPath("..\\" + savefilepath);
         FileInfo fi = new FileInfo(strpath);
@@ -623,7 +622,7 @@ public partial class management_MONTHLYDISCLOSURE : System.Web.UI.Page
             cmd.ExecuteNonQuery();
             connect.Close();
         }
-        fn();
+        DownloadFile();
     }
     protected void btngenerate_Click(object sender, EventArgs e)
     {
